@@ -82,8 +82,7 @@ void Run(bool batch, byte[] m, BinaryWriter w)
     }
     while (r.BaseStream.Position < end)
     {
-        if (r.ReadUInt16() == 0xFFFF) r.ReadUInt16(); // proc id (10)
-        r.ReadUInt16(); // option flags
+        r.ReadBytes(6); // 0xFFFF, proc id 10 (sp_executesql), option flags
         var c = new SqliteCommand(null, db);
         for (int i = 0; r.BaseStream.Position < end && m[r.BaseStream.Position] != 0xFF; i++)
         {
