@@ -39,8 +39,7 @@ void Serve(Stream s)
             Send(s, reply);
         }
     }
-    catch (EndOfStreamException) { }
-    catch (IOException) { }
+    catch (IOException) { } // the client closed the connection
 }
 
 (int, byte[]) Receive(Stream s)
