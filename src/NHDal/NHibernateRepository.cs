@@ -64,9 +64,15 @@ namespace DataAccess.NHDal
             // Guard makes a second Dispose a no-op because closeSession nulls the field.
             if (session != null)
             {
-                // Flush before closing so pending changes reach the database.
-                session.Flush();
-                closeSession();
+                // Flush before closing so pending changes reach the database; close even if it fails.
+                try
+                {
+                    session.Flush();
+                }
+                finally
+                {
+                    closeSession();
+                }
             }
         }
     }

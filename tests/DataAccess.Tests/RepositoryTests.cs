@@ -78,6 +78,14 @@ namespace DataAccess.Tests
             repository.Dispose();
             using (repository = new NHibernateRepository<Category, int?>())
                 Assert.Equal("renamed", repository.NHibernateSession.Get<Category>(root.Id).Name);
+
+            repository = new NHibernateRepository<Category, int?>();
+            var session = repository.NHibernateSession;
+            session.Get<Category>(root.Id).Name = "lost";
+            using (var other = new NHibernateRepository<Category, int?>())
+                other.NHibernateSession.Delete(other.NHibernateSession.Get<Category>(root.Id));
+            Assert.ThrowsAny<HibernateException>(() => repository.Dispose());
+            Assert.False(session.IsOpen);
         }
 
         [Fact]
