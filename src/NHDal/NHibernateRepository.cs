@@ -32,8 +32,7 @@ namespace DataAccess.NHDal
         public IQueryable<T> GetList()
         {
             // Deferred query; it must be enumerated before Dispose closes the session.
-            var query = from entity in session.Query<T>() select entity;
-            return query;
+            return from entity in session.Query<T>() select entity;
         }
         public IQueryable<T> GetList(QueryBase<T> query)
         {

@@ -21,7 +21,7 @@ namespace DataAccess.Repository.Abstract
 
         public IQueryable<T> SatisfyingElementsFrom(IQueryable<T> candidates) {
             // Only composes the filter; nothing runs until the result is enumerated.
-            return candidates.Where(MatchingCriteria).AsQueryable();
+            return candidates.Where(MatchingCriteria);
         }
     }
 }
