@@ -1,5 +1,5 @@
-// A stand-in for SQL Server, not SQL Server: it speaks the TDS that System.Data.SqlClient sends for the
-// library's jobs on 127.0.0.1 and runs each statement, as sent, on one in-memory SQLite database.
+// A stand-in for SQL Server, not SQL Server: it speaks the TDS that System.Data.SqlClient sends for this
+// library on 127.0.0.1 and runs each statement, as sent, on one in-memory SQLite database.
 // Usage: SqlServer PORT [FILE.sql ...]
 using System.Net;
 using System.Net.Sockets;
